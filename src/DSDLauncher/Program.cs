@@ -168,7 +168,7 @@ namespace DSDLauncher
         {
             string assemblyName = args.Name.Contains(",") ? args.Name.Substring(0, args.Name.IndexOf(',')) : args.Name.Replace(".dll", "");
 
-            // the ResourceManager expects ? as _
+            // the ResourceManager expects . as _
             assemblyName = assemblyName.Replace(".", "_");
 
             if (assemblyName.EndsWith("_resources"))
